@@ -51,11 +51,8 @@ namespace CustomActionProject.Tests
             Registry.LocalMachine.DeleteSubKeyTree( "SOFTWARE", false );
             Registry.CurrentUser.DeleteSubKeyTree( @"SOFTWARE\Dell Computer Corporation", false );
             Registry.CurrentUser.DeleteSubKeyTree( @"Software\Intel", false );
-            foreach( string folder in new[] { OldProduct, "B521F279FD183D4694BC7951C156EF9C3F5AD39B", "" } )
-            {
-                if( Directory.Exists( Path.Combine( packageCache, folder ) ) )
-                    Directory.Delete( Path.Combine( packageCache, folder ), true );
-            }
+            if( Directory.Exists( packageCache ) )
+                Directory.Delete( packageCache, true );
         }
 
         [Fact]
