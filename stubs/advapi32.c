@@ -18,7 +18,7 @@
 #define ERROR_INVALID_HANDLE 6
 #define REG_DWORD 4
 
-/* The full name of an open key, hive first, as Registry.SetValue takes it */
+/* The name of a predefined hive, as Registry.SetValue takes it at the start of a key name */
 static const char *HiveName( uintptr_t hKey )
 {
     switch( hKey )
@@ -38,6 +38,7 @@ int RegCreateKeyEx( uintptr_t hKey, const char *lpSubKey, int Reserved, const ch
     if( hive == NULL )
         return ERROR_INVALID_HANDLE;
 
+    /* the handle is the key's full name, hive first */
     *phkResult = malloc( strlen( hive ) + strlen( lpSubKey ) + 2 );
     sprintf( *phkResult, "%s\\%s", hive, lpSubKey );
     return ERROR_SUCCESS;

@@ -31,7 +31,10 @@ unsigned int MsiEnumRelatedProducts( const char *lpUpgradeCode, int dwReserved, 
     char line[256], product[40], upgrade[40];
     unsigned int result = ERROR_NO_MORE_ITEMS;
 
-    while( file != NULL && fgets( line, sizeof line, file ) != NULL )
+    if( file == NULL )
+        return ERROR_NO_MORE_ITEMS;
+
+    while( fgets( line, sizeof line, file ) != NULL )
     {
         if( sscanf( line, "%39s %39s", product, upgrade ) == 2 &&
             strcasecmp( upgrade, lpUpgradeCode ) == 0 && iProductIndex-- == 0 )
@@ -41,8 +44,7 @@ unsigned int MsiEnumRelatedProducts( const char *lpUpgradeCode, int dwReserved, 
             break;
         }
     }
-    if( file != NULL )
-        fclose( file );
+    fclose( file );
     return result;
 }
 
