@@ -284,18 +284,17 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                     out hkResult,
                     out result ) == 0 )
                 {
-                    IntPtr retPtr = System.IntPtr.Zero;
-                    int Size = (int)System.Runtime.InteropServices.Marshal.SizeOf( typeof( int ) );
-                    retPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal( Size );
-                    System.Runtime.InteropServices.Marshal.WriteInt32( retPtr, value );
+                    int size = System.Runtime.InteropServices.Marshal.SizeOf( typeof( int ) );
+                    IntPtr dataPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal( size );
+                    System.Runtime.InteropServices.Marshal.WriteInt32( dataPtr, value );
 
                     if( RegSetValueEx(
                         hkResult,
                         name,
                         0,
                         Microsoft.Win32.RegistryValueKind.DWord,
-                        retPtr,
-                        Size ) == 0 )
+                        dataPtr,
+                        size ) == 0 )
                     {
                         retValue = true;
                     }
