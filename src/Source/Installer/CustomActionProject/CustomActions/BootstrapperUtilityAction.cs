@@ -470,9 +470,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                     Key.Close();
                 }
             }
-            catch( Exception ex )
+            catch( Exception )
             {
-                var msg = ex.Message;
             }
             return true;
         }
@@ -541,9 +540,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                     Key.Close();
                 }
             }
-            catch( Exception ex )
+            catch( Exception )
             {
-                var msg = ex.Message;
             }
             return true;
         }
@@ -886,7 +884,6 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 0,
                 Microsoft.Deployment.WindowsInstaller.InstallState.Absent,
                 " ICHAIN=TRUE REBOOT=ReallySuppress " );
-            bool rebootRequired = Microsoft.Deployment.WindowsInstaller.Installer.RebootRequired;
             return true;
         }
     }
@@ -1151,9 +1148,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                     dellCustomKey.Close();
                 }
             }
-            catch( Exception ex )
+            catch( Exception )
             {
-                var msg = ex.Message;
             }
 
             return true;
@@ -1316,9 +1312,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                         ProductVersion );
                 }
             }
-            catch( Exception ex )
+            catch( Exception )
             {
-                var msg = ex.Message;
             }
             return true;
         }
@@ -1350,9 +1345,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                         String.Empty );
                 }
             }
-            catch( Exception ex )
+            catch( Exception )
             {
-                var msg = ex.Message;
             }
             return true;
         }
